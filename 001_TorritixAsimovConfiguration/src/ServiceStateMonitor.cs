@@ -33,7 +33,7 @@ namespace Torritix.Asimov.Configuration
         /// </summary>
         private const int MaxEntries = 100;
 
-        private static readonly string _FilePath = Path.Combine(
+        internal static readonly string _FilePath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
             "Torritix", "Asimov", "ServiceState.dat");
 

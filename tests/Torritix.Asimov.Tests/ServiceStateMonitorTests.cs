@@ -129,9 +129,7 @@ namespace Torritix.Asimov.Tests
             Next(beats);
 
             _Service.Dispose();
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "Torritix", "Asimov", "ServiceState.dat");
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+            using (var stream = new FileStream(ServiceStateMonitor._FilePath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
             {
                 stream.SetLength(stream.Length / 2);
             }
