@@ -9,8 +9,7 @@ namespace Torritix.Asimov.Configuration
     public class HeatbeatEventArgs
     {
         /// <summary>
-        /// Only code in this assembly can construct it; the class is named HeatbeatEventArgs while
-        /// its file is HeartbeatEventArgs.cs.
+        /// Only code in this assembly can construct it.
         /// </summary>
         internal HeatbeatEventArgs(long heartbeatCount)
         {
